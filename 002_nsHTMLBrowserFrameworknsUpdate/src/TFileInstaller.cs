@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.IO;
-using Miverio.Globals;
 
 
 namespace nsHTMLBrowserFramework.nsUpdate

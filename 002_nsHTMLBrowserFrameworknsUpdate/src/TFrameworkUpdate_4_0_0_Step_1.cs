@@ -3,7 +3,6 @@ using System.IO;
 using System.Xml;
 using System.Windows.Forms;
 using System.Security.Cryptography;
-using Miverio.Globals;
 using Microsoft.Win32;
 
 
