@@ -62,12 +62,11 @@ namespace nsHTMLBrowserFramework.nsUpdate {
 				TFileInstaller.RenameAndBackup(AInstallPath, @"XMLServer.Service.exe.XMLLogServer.config", @"XMLServer.ExpressHost.exe.XMLLogServer.config");
 			}
 			if (File.Exists(AInstallPath + @"XMLServer.App.exe.DocumentManager.config")) {
-				// The App files keep their names here; only the Service files are renamed to the
-				// ExpressHost names.
-				TFileInstaller.RenameAndBackup(AInstallPath, @"XMLServer.App.exe.DocumentManager.config", @"XMLServer.App.exe.DocumentManager.config");
+				// The App files are renamed to the ExpressHost names too, like the Service files.
+				TFileInstaller.RenameAndBackup(AInstallPath, @"XMLServer.App.exe.DocumentManager.config", @"XMLServer.ExpressHost.exe.DocumentManager.config");
 			}
 			if (File.Exists(AInstallPath + @"XMLServer.App.exe.XMLLogServer.config")) {
-				TFileInstaller.RenameAndBackup(AInstallPath, @"XMLServer.App.exe.XMLLogServer.config", @"XMLServer.App.exe.XMLLogServer.config");
+				TFileInstaller.RenameAndBackup(AInstallPath, @"XMLServer.App.exe.XMLLogServer.config", @"XMLServer.ExpressHost.exe.XMLLogServer.config");
 			}
 		}
 
