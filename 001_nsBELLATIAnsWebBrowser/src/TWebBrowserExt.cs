@@ -26,6 +26,7 @@ namespace nsBELLATIA.nsWebBrowser
     private TOnWindowClose _oOnWindowClose = null;
     private TDWebBrowserExt_OnNewWindowHandler _oOnNewWindow = null;
     private TDWebBrowserExt_OnBeforeNavigateHandler _oOnBeforeNavigate = null;
+    private TWebBrowserExtDisp _wbdDisp = null;
 
 
     #region " Designer-Unterstützungscode "
@@ -150,7 +151,16 @@ namespace nsBELLATIA.nsWebBrowser
         _oOnNewWindow(sender, new TDWebBrowserExt_OnNewWindowEventArg(e));
       }
     }
+    /// <summary>
+    /// Sobald der Browser existiert, fragt er _wbdDisp nach Tasten, Kontextmenüs und window.external.
+    /// </summary>
+    private void _axWebBrowser_HandleCreated(object sender, EventArgs e) {
+      _wbdDisp.UpdateClient(_axWebBrowser.GetOcx());
+    }
     private void _axWebBrowser_DocumentComplete(object sender, AxSHDocVw.DWebBrowserEvents2_DocumentCompleteEvent e) {
+      // Das Dokument ruft bei oncontextmenu das [DispId(0)]-Member von _wbdDisp auf.
+      IHTMLDocument3 htmlDoc3 = _axWebBrowser.Document as IHTMLDocument3;
+      if(htmlDoc3 != null) htmlDoc3.oncontextmenu = _wbdDisp;
     }
     #endregion
 
@@ -238,6 +248,8 @@ namespace nsBELLATIA.nsWebBrowser
 
     public TWebBrowserExt() {
       InitializeComponent();
+      _wbdDisp = new TWebBrowserExtDisp(this);
+      this._axWebBrowser.HandleCreated += new System.EventHandler(_axWebBrowser_HandleCreated);
     }
 
     // Eigenschaften

@@ -18,6 +18,7 @@ namespace mshtml
     private Encoding _encCharset;
     private Dictionary<HtmlNode, HTMLElementClass> _dicElements;
     private readonly HTMLWindow2Class _wndParent = new HTMLWindow2Class();
+    private HTMLElementClass _elActive;
 
     internal HTMLDocumentClass(byte[] AContent) {
       LoadContent(AContent);
@@ -40,6 +41,22 @@ namespace mshtml
         _hdDocument.LoadHtml(_encCharset.GetString(AContent));
       }
       _dicElements = new Dictionary<HtmlNode, HTMLElementClass>();
+      _elActive = null;
+    }
+
+    internal Encoding Charset {
+      get { return _encCharset; }
+    }
+
+    /// <summary>
+    /// Das innerste Element, das in der angegebenen Zeile des Quelltexts beginnt.
+    /// </summary>
+    internal HTMLElementClass ElementAtLine(int ALine) {
+      return GetElement(_hdDocument.DocumentNode.Descendants().LastOrDefault(n => n.NodeType == HtmlNodeType.Element && n.Line == ALine));
+    }
+
+    internal void SetActiveElement(HTMLElementClass AElement) {
+      _elActive = AElement;
     }
 
     /// <summary>
@@ -77,7 +94,7 @@ namespace mshtml
       }
     }
     public string charset { get { return _encCharset.WebName; } }
-    public IHTMLElement activeElement { get { return body; } }
+    public IHTMLElement activeElement { get { return _elActive ?? body; } }
     /// <summary>
     /// Ohne body-Tag steht das ganze Dokument für den body.
     /// </summary>
@@ -98,6 +115,7 @@ namespace mshtml
     public IHTMLElementCollection getElementsByTagName(string v) {
       return Collect(_hdDocument.DocumentNode.Descendants(v.ToLower()));
     }
+    public object oncontextmenu { get; set; }
     #endregion
 
     #region IPersistStreamInit
@@ -172,6 +190,12 @@ namespace mshtml
   public class HTMLWindow2Class : HTMLWindow2
   {
     public IHTMLEventObj @event { get; internal set; }
+  }
+
+  public class HTMLEventObjClass : IHTMLEventObj
+  {
+    public bool cancelBubble { get; set; }
+    public object returnValue { get; set; }
   }
 
   /// <summary>

@@ -5,6 +5,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using HtmlAgilityPack;
 
 namespace mshtml
@@ -145,6 +146,47 @@ namespace mshtml
     }
 
     public int length { get { return Elements.Count; } }
+
+    internal static bool IsSubmitButton(HTMLElementClass AElement) {
+      string strType = AElement.Attribute("type").ToLower();
+      if(AElement._hnNode.Name == "button") return strType == "" || strType == "submit";
+      return AElement._hnNode.Name == "input" && (strType == "submit" || strType == "image");
+    }
+
+    /// <summary>
+    /// Die Felder, die ein Browser sendet, als multipart/form-data: benannte Felder, angehakte
+    /// Checkboxen und Radiobuttons, die gewählte Option, Dateien mit ihrem Inhalt, und von den
+    /// Buttons nur der, der das Formular sendet.
+    /// </summary>
+    internal byte[] EncodeMultipart(HTMLElementClass ASubmitter, string ABoundary) {
+      MemoryStream ms = new MemoryStream();
+      foreach(HTMLElementClass el in Elements) {
+        string strName = el.Attribute("name");
+        if(strName == "" || (el._hnNode.Name == "button" || IsSubmitButton(el)) && el != ASubmitter) continue;
+        string strDisposition = "Content-Disposition: form-data; name=\"" + strName + "\"";
+        byte[] abValue;
+        HTMLInputElementClass inp = el as HTMLInputElementClass;
+        HTMLSelectElementClass sel = el as HTMLSelectElementClass;
+        if(inp != null && (inp.type == "checkbox" || inp.type == "radio") && !inp.@checked) continue;
+        if(inp != null && inp.type == "file") {
+          strDisposition += "; filename=\"" + Path.GetFileName(inp.value) + "\"\r\nContent-Type: application/octet-stream";
+          abValue = File.Exists(inp.value) ? File.ReadAllBytes(inp.value) : new byte[0];
+        } else if(sel != null) {
+          HTMLOptionElementClass opt = sel.item(sel.selectedIndex, null) as HTMLOptionElementClass;
+          if(opt == null) continue;
+          abValue = _docOwner.Charset.GetBytes(opt._hnNode.Attributes["value"] != null ? opt.Attribute("value") : opt.text);
+        } else {
+          abValue = _docOwner.Charset.GetBytes(inp != null ? inp.value : el is HTMLTextAreaElementClass ? ((HTMLTextAreaElementClass)el).value : el.Attribute("value"));
+        }
+        byte[] abHead = _docOwner.Charset.GetBytes("--" + ABoundary + "\r\n" + strDisposition + "\r\n\r\n");
+        ms.Write(abHead, 0, abHead.Length);
+        ms.Write(abValue, 0, abValue.Length);
+        ms.Write(new byte[] { 13, 10 }, 0, 2);
+      }
+      byte[] abEnd = _docOwner.Charset.GetBytes("--" + ABoundary + "--\r\n");
+      ms.Write(abEnd, 0, abEnd.Length);
+      return ms.ToArray();
+    }
 
     public object item(object name, object index) {
       return new HTMLElementCollection(Elements).item(name, index);

@@ -34,6 +34,7 @@ namespace mshtml
   {
     IHTMLElement getElementById(string v);
     IHTMLElementCollection getElementsByTagName(string v);
+    object oncontextmenu { get; set; }
   }
 
   public interface IHTMLElement
