@@ -21,6 +21,11 @@ namespace nsBELLATIA.nsWebBrowser.nsTests
     public readonly TWebBrowserExt Browser = new TWebBrowserExt();
     public static readonly string Ordner = Path.Combine( AppDomain.CurrentDomain.BaseDirectory, "seiten" );
 
+    static TBrowserFenster()
+    {
+      Directory.CreateDirectory( Ordner );
+    }
+
     public TBrowserFenster()
     {
       Browser.Dock = DockStyle.Fill;
@@ -39,7 +44,6 @@ namespace nsBELLATIA.nsWebBrowser.nsTests
 
     public static string Seite( string AName, string AHtml )
     {
-      Directory.CreateDirectory( Ordner );
       string LDatei = Path.Combine( Ordner, AName );
       File.WriteAllText( LDatei, AHtml );
       return LDatei;
