@@ -162,11 +162,12 @@ namespace mshtml
       MemoryStream ms = new MemoryStream();
       foreach(HTMLElementClass el in Elements) {
         string strName = el.Attribute("name");
-        if(strName == "" || (el._hnNode.Name == "button" || IsSubmitButton(el)) && el != ASubmitter) continue;
-        string strDisposition = "Content-Disposition: form-data; name=\"" + strName + "\"";
-        byte[] abValue;
         HTMLInputElementClass inp = el as HTMLInputElementClass;
         HTMLSelectElementClass sel = el as HTMLSelectElementClass;
+        bool bButton = el._hnNode.Name == "button" || inp != null && (inp.type == "submit" || inp.type == "image" || inp.type == "button" || inp.type == "reset");
+        if(strName == "" || bButton && el != ASubmitter) continue;
+        string strDisposition = "Content-Disposition: form-data; name=\"" + strName + "\"";
+        byte[] abValue;
         if(inp != null && (inp.type == "checkbox" || inp.type == "radio") && !inp.@checked) continue;
         if(inp != null && inp.type == "file") {
           strDisposition += "; filename=\"" + Path.GetFileName(inp.value) + "\"\r\nContent-Type: application/octet-stream";
