@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Xml;
 
 
@@ -22,13 +23,11 @@ namespace nsHTMLBrowserFramework.nsUpdate
       }
 
       XmlNodeList LRuntimeNodes = AXmlDoc.SelectNodes( @"//configuration/runtime", AXMLNS );
-      foreach ( XmlElement LRuntimeNodeTmp in LRuntimeNodes )
+      foreach ( XmlElement LRuntimeNodeTmp in LRuntimeNodes.Cast<XmlElement>().ToArray() )
       {
         if ( LRuntimeNodeTmp != LRuntimeNode )
         {
-          // Casting every child to XmlElement throws on comments or whitespace nodes; that case is
-          // handled by the caller's catch, and the file is not saved.
-          foreach ( XmlElement LAssembly in LRuntimeNodeTmp.ChildNodes )
+          foreach ( XmlNode LAssembly in LRuntimeNodeTmp.ChildNodes )
           {
             LRuntimeNode.AppendChild( LAssembly.CloneNode( true ) );
           }
@@ -172,7 +171,7 @@ namespace nsHTMLBrowserFramework.nsUpdate
         if ( LDeprecatedNodes == null )
           return;
 
-        foreach ( XmlNode LIter in LDeprecatedNodes )
+        foreach ( XmlNode LIter in LDeprecatedNodes.Cast<XmlNode>().ToArray() )
         {
           LIter.ParentNode.RemoveChild( LIter );
         }
