@@ -354,7 +354,7 @@ namespace nsHTMLBrowserFramework.nsUpdate
           {
             string LClientPath = (string)LProductKey.GetValue( "ClientPath", "" );
             // The install path is the parent of the client folder; an empty ClientPath or a root
-            // folder gives a null Parent, and the following exception ends the whole loop.
+            // folder throws here, and the catch below reports that product and goes on.
             DirectoryInfo LSetupPath = new DirectoryInfo( LClientPath );
             if ( UpdateProductConfig( LName, LProductKey, LClientPath, LSetupPath.Parent.FullName ) )
             {
@@ -363,6 +363,12 @@ namespace nsHTMLBrowserFramework.nsUpdate
               BackupClientFiles( LClientPath );
               RemoveProductFromRegistry( LName );
             }
+          }
+          catch ( Exception LException )
+          {
+            TMain.LogWriter.WriteLog( "Fehler beim Update der Produktkonfiguration von [" + LName + "]" );
+            TMain.LogWriter.WriteErrorLog( LException.ToString() );
+            TMain.LogWriter.ShowMessage( "Unbekannter Fehler beim Update der Produktkonfiguration von [" + LName + "]." );
           }
           finally
           {

@@ -94,14 +94,17 @@ namespace nsHTMLBrowserFramework.nsUpdate.nsTests
     }
 
     [Fact]
-    public void Update_OhneConfigOderLogin_LaesstAltenSchluesselUndProtokolliert()
+    public void Update_OhneConfigLoginOderClientPath_LaesstAltenSchluesselUndProtokolliert()
     {
+      using ( RegistryKey LKey = Registry.LocalMachine.CreateSubKey( @"Software\DBDUI-Verwaltung\OhneClientPath" ) )
+        LKey.SetValue( "ClientPath", "" );
       string LOhneConfig = TUpdaterUmgebung.LegeAltesProduktAn( _sDaten, "OhneConfig", cGuid, 8080, true );
       File.Delete( Path.Combine( LOhneConfig, "DBDUI.config" ) );
       string LOhneLogin = TUpdaterUmgebung.LegeAltesProduktAn( _sDaten, "OhneLogin", cGuid, 8080, false );
 
-      Assert.Equal( 2, TUpdaterUmgebung.Ausfuehren( TFrameworkUpdate_4_0_0_Step_1.Update ) );
+      Assert.Equal( 3, TUpdaterUmgebung.Ausfuehren( TFrameworkUpdate_4_0_0_Step_1.Update ) );
 
+      Assert.NotNull( Registry.LocalMachine.OpenSubKey( @"Software\DBDUI-Verwaltung\OhneClientPath" ) );
       Assert.NotNull( Registry.LocalMachine.OpenSubKey( @"Software\DBDUI-Verwaltung\OhneConfig" ) );
       Assert.NotNull( Registry.LocalMachine.OpenSubKey( @"Software\DBDUI-Verwaltung\OhneLogin" ) );
       Assert.Null( Registry.LocalMachine.OpenSubKey( @"Software\BELNORO.Products\" + cProduktId ) );
@@ -111,6 +114,7 @@ namespace nsHTMLBrowserFramework.nsUpdate.nsTests
       string LLog = File.ReadAllText( TUpdaterUmgebung.LogDatei );
       Assert.Contains( "Datei [" + LOhneConfig + "\\DBDUI.config] nicht vorhanden", LLog );
       Assert.Contains( "Fehler: System.NullReferenceException", LLog );
+      Assert.Contains( "Fehler: System.ArgumentException", LLog );
     }
   }
 }
