@@ -34,7 +34,7 @@ namespace nsBELLATIA.nsWebBrowser
           for(int i=0; i<doc.frames.length; i++) {
             object o = (int)i;
             HTMLWindow2 framewin = doc.frames.item(ref o) as HTMLWindow2;
-            if(framewin.@event != null) {
+            if(framewin != null && framewin.@event != null) {
               autowindow = framewin;
               break;
             }
@@ -65,12 +65,12 @@ namespace nsBELLATIA.nsWebBrowser
       // Only WM_KEYDOWN (256) is filtered. All other messages get S_FALSE and are handled by the
       // browser.
       if (lpMsg.message != 256) return 1;
-      lpMsg.wParam = lpMsg.wParam & 255;
+      lpMsg.wParam = (UIntPtr)(lpMsg.wParam.ToUInt64() & 255);
       // Returning 0 (S_OK) swallows the key. Here that applies to F5 (116), and to Ctrl+N (78) and
       // Ctrl+P (80) below.
-      if(lpMsg.wParam == 116) return 0;
+      if(lpMsg.wParam == (UIntPtr)116) return 0;
       if ((System.Windows.Forms.Control.ModifierKeys & System.Windows.Forms.Keys.Control) == System.Windows.Forms.Keys.Control) {
-        if (lpMsg.wParam == 78 || lpMsg.wParam == 80) return 0;
+        if (lpMsg.wParam == (UIntPtr)78 || lpMsg.wParam == (UIntPtr)80) return 0;
       }
       return 1;
     }

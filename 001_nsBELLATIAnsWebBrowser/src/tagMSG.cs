@@ -10,8 +10,8 @@ namespace nsBELLATIA.nsWebBrowser
     {
     public IntPtr hwnd;
     public uint message;
-    public uint wParam;
-    public int lParam;
+    public UIntPtr wParam;
+    public IntPtr lParam;
     public uint time;
     public tagPOINT pt;
   }

@@ -194,7 +194,7 @@ namespace AxSHDocVw
       tagMSG msg = new tagMSG();
       msg.hwnd = Handle;
       msg.message = 256;
-      msg.wParam = (uint)AKeyCode;
+      msg.wParam = (UIntPtr)(uint)AKeyCode;
       Guid guidCmdGroup = Guid.Empty;
       if(uiHandler != null && uiHandler.TranslateAccelerator(ref msg, ref guidCmdGroup, 0) != 1) return false;
       if(AKeyCode == Keys.F5) Reload();

@@ -1,4 +1,6 @@
+using System;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Xunit;
 
@@ -54,6 +56,16 @@ namespace nsBELLATIA.nsWebBrowser.nsTests
         } );
         Assert.Equal( 0, LNavigationen );
         Assert.Equal( 0, LNeueFenster );
+
+        // F5 in der MSG-Struktur, wie Windows sie übergibt: wParam steht nach hwnd und message.
+        byte[] LNativ = new byte[ 64 ];
+        LNativ[ IntPtr.Size + 1 ] = 1;
+        LNativ[ 2 * IntPtr.Size ] = 116;
+        GCHandle LHandle = GCHandle.Alloc( LNativ, GCHandleType.Pinned );
+        tagMSG LMsg = (tagMSG)Marshal.PtrToStructure( LHandle.AddrOfPinnedObject(), typeof( tagMSG ) );
+        LHandle.Free();
+        Guid LGruppe = Guid.Empty;
+        Assert.Equal( 0u, new TWebBrowserExtDisp( LFenster.Browser ).TranslateAccelerator( ref LMsg, ref LGruppe, 0 ) );
       }
     }
   }
