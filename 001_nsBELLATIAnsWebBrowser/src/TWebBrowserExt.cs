@@ -99,7 +99,7 @@ namespace nsBELLATIA.nsWebBrowser
       try {
         string strHref = GetFavIconHrefFromDocument(ADocument);
         if(strHref == null) return null;
-        if(strHref.ToUpper().IndexOf("HTTP://") == 0) {
+        if(strHref.ToUpper().IndexOf("HTTP://") == 0 || strHref.ToUpper().IndexOf("HTTPS://") == 0) {
           return DownloadFavIcon(strHref);
         } else {
           return new Icon(strHref);
@@ -326,13 +326,15 @@ namespace nsBELLATIA.nsWebBrowser
         throw new ArgumentNullException("AString", "AString darf nicht null sein");
       MemoryStream strm = new MemoryStream();
       try {
-        // If the text declares encoding="UTF-8", a UTF-8 byte-order mark is written ahead of it.
-        // The characters themselves are always written as ISO-8859-1, one byte each.
+        // If the text declares encoding="UTF-8", a UTF-8 byte-order mark is written ahead of it
+        // and the characters follow as UTF-8; otherwise as ISO-8859-1, one byte each.
+        System.Text.Encoding encString = System.Text.Encoding.GetEncoding("ISO-8859-1");
         if(AString.ToUpper().IndexOf("ENCODING=\"UTF-8\"") > -1) {
           byte[] abPreamble = System.Text.Encoding.UTF8.GetPreamble();
           strm.Write(abPreamble, 0, abPreamble.Length);
+          encString = new System.Text.UTF8Encoding(false);
         }
-        StreamWriter strw = new StreamWriter(strm, System.Text.Encoding.GetEncoding("ISO-8859-1"));
+        StreamWriter strw = new StreamWriter(strm, encString);
         strw.Write(AString);
         strw.Flush();
         // The stream is loaded synchronously before the finally block closes it.
@@ -344,9 +346,11 @@ namespace nsBELLATIA.nsWebBrowser
     }
 
     public void SaveStreamToFile(String AFileName) {
+      IPersistStreamInit IPST = this._axWebBrowser.Document as IPersistStreamInit;
+      if (IPST == null)
+        throw new Exception("WebBrowser.Document muss IPersistStreamInit sein");
       FileStream fstrm = new FileStream(AFileName, FileMode.Create);
       try {
-        IPersistStreamInit IPST = this._axWebBrowser.Document as IPersistStreamInit;
         // Serialises the current document into the file, which is created or overwritten first.
         IPST.Save(new TCOMStreamFromDataStream(fstrm), true);
       }

@@ -14,6 +14,8 @@ namespace nsBELLATIA.nsWebBrowser.nsTests
       {
         LFenster.Browser.NavigateToString( "<html><head><title>Aus Text</title></head><body>Grüße</body></html>" );
         Assert.Equal( "Aus Text", LFenster.Browser.HTMLDocument.title );
+        LFenster.Browser.NavigateToString( "<?xml version=\"1.0\" encoding=\"UTF-8\"?><html><head><title>Grüße €</title></head></html>" );
+        Assert.Equal( "Grüße €", LFenster.Browser.HTMLDocument.title );
 
         string LHtml = "<html><head><title>Aus Stream</title></head><body>" + new string( 'x', 70000 ) + "</body></html>";
         LFenster.Browser.NavigateToStream( new MemoryStream( Encoding.ASCII.GetBytes( LHtml ) ) );

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Text;
 using Xunit;
 
@@ -8,6 +9,16 @@ namespace nsBELLATIA.nsWebBrowser.nsTests
 {
   public class TNavigationTest
   {
+    /// <summary>
+    /// Beantwortet Anfragen an eine https-Adresse mit einer Datei.
+    /// </summary>
+    private class TDateiAnfrage : IWebRequestCreate
+    {
+      private readonly string _sDatei;
+      public TDateiAnfrage( string ADatei ) { _sDatei = ADatei; }
+      public WebRequest Create( Uri AUri ) { return WebRequest.Create( new Uri( _sDatei ) ); }
+    }
+
     private const string cSeite = "<html><head><title>Seite &amp; Titel</title><link rel=\"stylesheet\" href=\"a.css\"><link rel=\"Shortcut Icon\" href=\"{0}\"></head><body>Text</body></html>";
 
     [Fact]
@@ -47,6 +58,11 @@ namespace nsBELLATIA.nsWebBrowser.nsTests
           LFenster.Browser.NavigateToURL( LServer.Adresse + "seite.html" );
           Assert.Equal( new string[] { "Before " + LServer.Adresse + "seite.html ", "Title Seite & Titel True", "Complete" }, LMeldungen );
         }
+
+        WebRequest.RegisterPrefix( "https://icons.test/", new TDateiAnfrage( LIcon ) );
+        LMeldungen.Clear();
+        LFenster.Browser.NavigateToFile( TBrowserFenster.Seite( "https.html", string.Format( cSeite, "https://icons.test/fav.ico" ) ) );
+        Assert.Equal( "Title Seite & Titel True", LMeldungen[ 1 ] );
       }
     }
   }
