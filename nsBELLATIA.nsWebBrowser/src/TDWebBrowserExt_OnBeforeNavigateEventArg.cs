@@ -128,9 +128,7 @@ namespace nsBELLATIA.nsWebBrowser
 
             IHTMLDocument3 document3 = _htmlDoc2 as IHTMLDocument3;
             if (document3 == null) return null;
-            IHTMLElement elm = document3.getElementById(AFormId);
-            IHTMLFormElement form = elm as IHTMLFormElement;
-            return form;
+            return document3.getElementById(AFormId) as IHTMLFormElement;
         }
 
         /// <summary>
@@ -170,8 +168,7 @@ namespace nsBELLATIA.nsWebBrowser
 
             IHTMLFormElement form = GetSubmittedMultiPartForm();
             if (form == null) return new TFormFieldInfo[0];
-            TFormFieldInfo[] formFields = ExtractFormFields(form);
-            return formFields;
+            return ExtractFormFields(form);
         }
 
         /// <summary>
