@@ -207,7 +207,7 @@ namespace nsBELLATIA.nsWebBrowser
       Object omheaders = "";
       Object omPostData = "";
       Object omTargetFrameName = "";
-      Object omFlags = (int)0;
+      Object omFlags = 0;
       this._axWebBrowser.Navigate2(ref omURL, ref omFlags, ref omTargetFrameName, ref omPostData, ref omheaders);
     }
     /// <summary>
@@ -338,7 +338,7 @@ namespace nsBELLATIA.nsWebBrowser
         strw.Write(AString);
         strw.Flush();
         // The stream is loaded synchronously before the finally block closes it.
-        this.NavigateToStream((MemoryStream)strw.BaseStream);
+        this.NavigateToStream(strm);
       }
       finally {
         strm.Close();
@@ -346,13 +346,13 @@ namespace nsBELLATIA.nsWebBrowser
     }
 
     public void SaveStreamToFile(String AFileName) {
-      IPersistStreamInit IPST = this._axWebBrowser.Document as IPersistStreamInit;
-      if (IPST == null)
+      IPersistStreamInit docPersist = this._axWebBrowser.Document as IPersistStreamInit;
+      if (docPersist == null)
         throw new Exception("WebBrowser.Document muss IPersistStreamInit sein");
       FileStream fstrm = new FileStream(AFileName, FileMode.Create);
       try {
         // Serialises the current document into the file, which is created or overwritten first.
-        IPST.Save(new TCOMStreamFromDataStream(fstrm), true);
+        docPersist.Save(new TCOMStreamFromDataStream(fstrm), true);
       }
       finally {
         fstrm.Close();

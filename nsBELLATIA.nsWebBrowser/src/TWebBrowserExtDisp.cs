@@ -18,8 +18,8 @@ namespace nsBELLATIA.nsWebBrowser
     /// IOleObject.
     /// </summary>
     public void  UpdateClient(object AOcxObject) {
-      IOleObject oObjWb2 = AOcxObject as IOleObject;
-      oObjWb2.SetClientSite(this);
+      IOleObject oOleObject = AOcxObject as IOleObject;
+      oOleObject.SetClientSite(this);
     }
 
 	  [DispId(0)]
@@ -32,7 +32,7 @@ namespace nsBELLATIA.nsWebBrowser
           // When the top window carries no event, the first frame whose window has an event in
           // progress is used instead.
           for(int i=0; i<doc.frames.length; i++) {
-            object o = (int)i;
+            object o = i;
             HTMLWindow2 framewin = doc.frames.item(ref o) as HTMLWindow2;
             if(framewin != null && framewin.@event != null) {
               autowindow = framewin;
@@ -66,11 +66,11 @@ namespace nsBELLATIA.nsWebBrowser
       // browser.
       if (lpMsg.message != 256) return 1;
       lpMsg.wParam = (UIntPtr)(lpMsg.wParam.ToUInt64() & 255);
-      // Returning 0 (S_OK) swallows the key. Here that applies to F5 (116), and to Ctrl+N (78) and
-      // Ctrl+P (80) below.
-      if(lpMsg.wParam == (UIntPtr)116) return 0;
+      // Returning 0 (S_OK) swallows the key. Here that applies to F5, and to Ctrl+N and Ctrl+P
+      // below.
+      if(lpMsg.wParam == (UIntPtr)(uint)System.Windows.Forms.Keys.F5) return 0;
       if ((System.Windows.Forms.Control.ModifierKeys & System.Windows.Forms.Keys.Control) == System.Windows.Forms.Keys.Control) {
-        if (lpMsg.wParam == (UIntPtr)78 || lpMsg.wParam == (UIntPtr)80) return 0;
+        if (lpMsg.wParam == (UIntPtr)(uint)System.Windows.Forms.Keys.N || lpMsg.wParam == (UIntPtr)(uint)System.Windows.Forms.Keys.P) return 0;
       }
       return 1;
     }
