@@ -62,18 +62,18 @@ namespace nsHTMLBrowserFramework.nsUpdate
     private static void UpdateMachineConfigs_x64( string AAssemblyName, string AAssemblyVersionRange, string AAssemblyVersion, string ADotNetVersion )
     {
       // On systems without a Framework64 folder the x64 update does nothing.
-      string LHKEY_LOCAL_MACHINE = Environment.GetFolderPath( Environment.SpecialFolder.System ) + "\\..\\Microsoft.NET\\Framework64\\";
-      if ( !Directory.Exists( LHKEY_LOCAL_MACHINE ) )
+      string LMachineConfigBase = Environment.GetFolderPath( Environment.SpecialFolder.System ) + "\\..\\Microsoft.NET\\Framework64\\";
+      if ( !Directory.Exists( LMachineConfigBase ) )
         return;
 
-      UpdateMachineConfigs( LHKEY_LOCAL_MACHINE, AAssemblyName, AAssemblyVersionRange, AAssemblyVersion, ADotNetVersion );
+      UpdateMachineConfigs( LMachineConfigBase, AAssemblyName, AAssemblyVersionRange, AAssemblyVersion, ADotNetVersion );
     }
 
 
     private static void UpdateMachineConfigs_x86(string AAssemblyName, string AAssemblyVersionRange, string AAssemblyVersion, string ADotNetVersion)
     {
-      string LHKEY_LOCAL_MACHINE = System.Environment.GetFolderPath(System.Environment.SpecialFolder.System) + "\\..\\Microsoft.NET\\Framework\\";      
-      UpdateMachineConfigs(LHKEY_LOCAL_MACHINE, AAssemblyName, AAssemblyVersionRange, AAssemblyVersion, ADotNetVersion);
+      string LMachineConfigBase = System.Environment.GetFolderPath(System.Environment.SpecialFolder.System) + "\\..\\Microsoft.NET\\Framework\\";      
+      UpdateMachineConfigs(LMachineConfigBase, AAssemblyName, AAssemblyVersionRange, AAssemblyVersion, ADotNetVersion);
     }
 
 
@@ -251,18 +251,18 @@ namespace nsHTMLBrowserFramework.nsUpdate
 
     private static void CleanupMachinConfigs_x64( string AAssemblyName, string ADotNetVersion )
     {
-      string LHKEY_LOCAL_MACHINE = Environment.GetFolderPath( Environment.SpecialFolder.System ) + "\\..\\Microsoft.NET\\Framework64\\";
-      if ( !Directory.Exists( LHKEY_LOCAL_MACHINE ) )
+      string LMachineConfigBase = Environment.GetFolderPath( Environment.SpecialFolder.System ) + "\\..\\Microsoft.NET\\Framework64\\";
+      if ( !Directory.Exists( LMachineConfigBase ) )
         return;
 
-      CleanupMachinConfigs( LHKEY_LOCAL_MACHINE, AAssemblyName, ADotNetVersion );
+      CleanupMachinConfigs( LMachineConfigBase, AAssemblyName, ADotNetVersion );
     }
 
 
     private static void CleanupMachinConfigs_x86( string AAssemblyName, string ADotNetVersion )
     {
-      string LHKEY_LOCAL_MACHINE = Environment.GetFolderPath( Environment.SpecialFolder.System ) + "\\..\\Microsoft.NET\\Framework\\";
-      CleanupMachinConfigs( LHKEY_LOCAL_MACHINE, AAssemblyName, ADotNetVersion );
+      string LMachineConfigBase = Environment.GetFolderPath( Environment.SpecialFolder.System ) + "\\..\\Microsoft.NET\\Framework\\";
+      CleanupMachinConfigs( LMachineConfigBase, AAssemblyName, ADotNetVersion );
     }
 
 

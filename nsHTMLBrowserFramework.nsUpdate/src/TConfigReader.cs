@@ -16,12 +16,12 @@ namespace nsHTMLBrowserFramework.nsUpdate
     /// whether that file exists is not checked, so GetExpressHostPath can fail on load and is
     /// caught by its caller.
     /// </summary>
-    private void AddConfigFiles( System.Collections.ArrayList AList, string sConfigPath )
+    private void AddConfigFiles( System.Collections.ArrayList AList, string AConfigPath )
     {
-      if ( !System.IO.Directory.Exists( sConfigPath + "\\" + cFrameworkPath ) )
+      if ( !System.IO.Directory.Exists( AConfigPath + "\\" + cFrameworkPath ) )
         return;
 
-      string[] LVersionDirs = System.IO.Directory.GetDirectories( sConfigPath + "\\" + cFrameworkPath );
+      string[] LVersionDirs = System.IO.Directory.GetDirectories( AConfigPath + "\\" + cFrameworkPath );
 
       foreach ( string LVersionDir in LVersionDirs )
       {
@@ -32,28 +32,28 @@ namespace nsHTMLBrowserFramework.nsUpdate
 
     public string[] GetConfigFiles()
     {
-      System.Collections.ArrayList cList = new System.Collections.ArrayList();
+      System.Collections.ArrayList LConfigFiles = new System.Collections.ArrayList();
 
       // Returns null when the products key is missing, but an empty array when it exists without
       // usable products.
-      Microsoft.Win32.RegistryKey RK = Microsoft.Win32.Registry.LocalMachine.OpenSubKey( @"Software\BELNORO.Products" );
-      if ( RK == null )
+      Microsoft.Win32.RegistryKey LProductsKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey( @"Software\BELNORO.Products" );
+      if ( LProductsKey == null )
         return null;
 
       try
       {
-        string[] LProductNames = RK.GetSubKeyNames();
+        string[] LProductNames = LProductsKey.GetSubKeyNames();
 
         foreach ( string LName in LProductNames )
         {
-          Microsoft.Win32.RegistryKey LProductKey = RK.OpenSubKey( LName );
+          Microsoft.Win32.RegistryKey LProductKey = LProductsKey.OpenSubKey( LName );
 
           try
           {
             // A missing ConfigPath gives an empty string, so the existence check looks for the
             // framework folder relative to the working directory.
             string LConfigPath = (string)LProductKey.GetValue( "ConfigPath", "" );
-            AddConfigFiles( cList, LConfigPath );
+            AddConfigFiles( LConfigFiles, LConfigPath );
           }
           finally
           {
@@ -61,11 +61,11 @@ namespace nsHTMLBrowserFramework.nsUpdate
           }
         }
 
-        return (string[])cList.ToArray( typeof( string ) );
+        return (string[])LConfigFiles.ToArray( typeof( string ) );
       }
       finally
       {
-        RK.Close();
+        LProductsKey.Close();
       }
     }
 

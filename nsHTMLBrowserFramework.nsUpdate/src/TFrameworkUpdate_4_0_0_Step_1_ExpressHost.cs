@@ -117,11 +117,11 @@ namespace nsHTMLBrowserFramework.nsUpdate {
 
 			//Alle Platzhalter in jeder Datei ersetzen
 			string lFileContent=@"";
-			StreamReader swSource = File.OpenText(AInstallPath + @"XMLServer.ExpressHost.exe.config");
+			StreamReader srSource = File.OpenText(AInstallPath + @"XMLServer.ExpressHost.exe.config");
 			try {
-				lFileContent = swSource.ReadToEnd();
+				lFileContent = srSource.ReadToEnd();
 			} finally {
-				swSource.Close();
+				srSource.Close();
 			}
 
 			//Allgemeine Ersetzungen durchführen
