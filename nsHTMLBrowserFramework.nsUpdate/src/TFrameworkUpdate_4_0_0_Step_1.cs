@@ -11,8 +11,7 @@ namespace nsHTMLBrowserFramework.nsUpdate
   internal class TFrameworkUpdate_4_0_0_Step_1
   {
     /// <summary>
-    /// The version folder 1.1 must match the Version attribute and the save path in
-    /// UpdateProductConfig.
+    /// The version folder 1.1 must match the Version attribute in UpdateProductConfig.
     /// </summary>
     private const string cFrameworkPath = "\\Framework.Configs\\HTML.Browser.Framework\\1.1\\";
 
@@ -31,9 +30,9 @@ namespace nsHTMLBrowserFramework.nsUpdate
     }
 
 
-    private static string GetValue( RegistryKey AProductKey, string AKey, string AValue )
+    private static string GetValue( RegistryKey AProductKey, string AKey, string ADefaultValue )
     {
-      return AProductKey.GetValue( AKey, AValue ) as string;
+      return AProductKey.GetValue( AKey, ADefaultValue ) as string;
     }
 
 
@@ -41,9 +40,9 @@ namespace nsHTMLBrowserFramework.nsUpdate
     /// Throws if the registry value exists but is not a DWORD, because the cast to int fails; the
     /// caller's catch then reports the product as failed.
     /// </summary>
-    private static string GetValue( RegistryKey AProductKey, string AKey, int AValue )
+    private static string GetValue( RegistryKey AProductKey, string AKey, int ADefaultValue )
     {
-      return ( (int)AProductKey.GetValue( AKey, AValue ) ).ToString();
+      return ( (int)AProductKey.GetValue( AKey, ADefaultValue ) ).ToString();
     }
 
 
@@ -303,7 +302,7 @@ namespace nsHTMLBrowserFramework.nsUpdate
 
         // The file is saved before the ExpressHost update and the registry update, so a later
         // failure still leaves this file on disk.
-        LXmlHTMLBrowserCfg.Save( AInstallPath + "\\Framework.Configs\\HTML.Browser.Framework\\1.1\\HTMLBrowserFramework.config" );
+        LXmlHTMLBrowserCfg.Save( AInstallPath + cFrameworkPath + "HTMLBrowserFramework.config" );
 
         if ( LProductManagerAvailable )
         {
